@@ -137,10 +137,10 @@ namespace GalvoNex.DotNetExtensions
           // Both streams are redirected, and ReadToEnd blocks until end of stream, so stdout is
           // drained first; a child filling the stderr buffer before closing stdout can deadlock
           // here.
-          while (!process.HasExitedNow()) {
+          do {
             standardOutput += process.StandardOutput.ReadToEnd();
             standardError += process.StandardError.ReadToEnd();
-          }
+          } while (!process.HasExitedNow());
           // ExitCode is valid only after HasExitedNow returns true.
           int exitCode = process.ExitCode;
           return exitCode;
