@@ -33,9 +33,8 @@ namespace GalvoNex.DotNetExtensions
       /// Gets the directory portion of a DOS pathname.
       /// </summary>
       public static string GetDirectory(string pathName) {
-         // Path.GetDirectoryName returns null for a root or null path, and the null-forgiving
-         // operator would then throw on Trim.
-         return C(Path.GetDirectoryName(L(pathName)))!.Trim();
+         // Path.GetDirectoryName returns null for a root path, which has no directory portion.
+         return C(Path.GetDirectoryName(L(pathName)))?.Trim() ?? "";
       }
    }
 }

@@ -30,17 +30,15 @@ namespace GalvoNex.DotNetExtensions
       // three processes: "name", "name#1", "name#2".
       for (int i = 0; i < processesByName.Length; i++) {
         fixedProcessName = i == 0 ? processName : processName + "#" + i;
-        // Each probe makes a new counter that is never disposed.
-        var performanceCounter = new PerformanceCounter("Process", "ID Process", fixedProcessName);
+        using var performanceCounter = new PerformanceCounter("Process", "ID Process", fixedProcessName);
         // Between the name lookup and this read, processes may start or end and shift the indexes.
         if ((int)performanceCounter.NextValue() == pid) {
           return fixedProcessName;
         }
       }
 
-      // If no instance matches, the last name tried is returned, which belongs to another process;
-      // with no processes by name it is null.
-      return fixedProcessName;
+      // No instance matches, so the name of another process is not given back.
+      throw new ArgumentException(Translator.T("No performance counter instance has the PID {0}", pid));
     }
 
     /// <summary>
@@ -49,7 +47,7 @@ namespace GalvoNex.DotNetExtensions
     /// <param name="indexedProcessName">The indexed process name.</param>
     /// <returns>The PID.</returns>
     private static Process FindPidFromIndexedProcessName(string indexedProcessName) {
-      var parentId = new PerformanceCounter("Process", "Creating Process ID", indexedProcessName);
+      using var parentId = new PerformanceCounter("Process", "Creating Process ID", indexedProcessName);
       // If the parent has already exited or its PID was reused, this throws or returns an
       // unrelated process.
       return Process.GetProcessById((int)parentId.NextValue());
@@ -86,8 +84,9 @@ namespace GalvoNex.DotNetExtensions
         }
         throw;
       } catch (System.ComponentModel.Win32Exception ex) {
-        // This Win32 error code counts as still running, so callers keep polling.
-        if (ex.ErrorCode == -2147467259) return false;
+        // Access denied means the process is there but can't be opened, so it counts as running;
+        // ErrorCode is the same for every Win32 error, so the native code is checked.
+        if (ex.NativeErrorCode == 5) return false;
         throw;
       }
     }
@@ -134,12 +133,12 @@ namespace GalvoNex.DotNetExtensions
           process.StartInfo = startInfo;
           process.EnableRaisingEvents = true;
           process.Start();
-          // Both streams are redirected, and ReadToEnd blocks until end of stream, so stdout is
-          // drained first; a child filling the stderr buffer before closing stdout can deadlock
-          // here.
+          // Both streams are redirected, and ReadToEnd blocks until end of stream, so stderr is
+          // read alongside stdout; a child filling the stderr buffer would otherwise deadlock.
           do {
+            var error = process.StandardError.ReadToEndAsync();
             standardOutput += process.StandardOutput.ReadToEnd();
-            standardError += process.StandardError.ReadToEnd();
+            standardError += error.Result;
           } while (!process.HasExitedNow());
           // ExitCode is valid only after HasExitedNow returns true.
           int exitCode = process.ExitCode;

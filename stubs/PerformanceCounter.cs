@@ -11,7 +11,7 @@ namespace System.Diagnostics
    /// <summary>
    /// One counter of one instance of a category.
    /// </summary>
-   public class PerformanceCounter
+   public class PerformanceCounter : IDisposable
    {
       private readonly string m_CategoryName;
       private readonly string m_CounterName;
@@ -21,6 +21,12 @@ namespace System.Diagnostics
          m_CategoryName = categoryName;
          m_CounterName = counterName;
          m_InstanceName = instanceName;
+      }
+
+      /// <summary>
+      /// Nothing is held between reads.
+      /// </summary>
+      public void Dispose() {
       }
 
       /// <summary>

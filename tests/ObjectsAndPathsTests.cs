@@ -28,6 +28,7 @@ namespace GalvoNex.DotNetExtensions.Tests
       public void GetDirectoryGivesTheDirectory() {
          Assert.Equal("/tmp/dir", Paths.GetDirectory("/tmp/dir/a.txt"));
          Assert.Equal("/tmp/dir", Paths.GetDirectory(Paths.LongMark + "/tmp/dir/a.txt"));
+         Assert.Equal("", Paths.GetDirectory("/"));
       }
    }
 }

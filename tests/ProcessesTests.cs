@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace GalvoNex.DotNetExtensions.Tests
@@ -47,13 +48,20 @@ namespace GalvoNex.DotNetExtensions.Tests
       }
 
       [Fact]
-      public void CallGivesExitCodeAndBothStreamsOfAQuickProgram() {
+      public async Task CallGivesExitCodeAndBothStreamsOfAQuickProgram() {
          // Whether the program has ended before the first check is a race, so it is run often.
          for (var i = 0; i < 1000; i++) {
             Assert.Equal(3, Processes.Call("sh", @"-c ""echo out; echo err >&2; exit 3""", out var output, out var error));
             Assert.Equal("out", output.Trim());
             Assert.Equal("err", error.Trim());
          }
+         // Much on standard error before standard output closes must not block the call.
+         var call = Task.Run(() => {
+            Processes.Call("sh", @"-c ""head -c 200000 /dev/zero >&2; echo out""", out var output, out var error);
+            return output.Trim() + error.Length;
+         });
+         Assert.Same(call, await Task.WhenAny(call, Task.Delay(10000)));
+         Assert.Equal("out200000", await call);
       }
 
       [Fact]
