@@ -25,11 +25,10 @@ namespace GalvoNex.DotNetExtensions
       var processName = Process.GetProcessById(pid).ProcessName;
       var processesByName = Process.GetProcessesByName(processName);
 
-      string? fixedProcessName = null;
       // Performance counter instances of processes sharing a name are numbered by index, e.g. for
       // three processes: "name", "name#1", "name#2".
       for (int i = 0; i < processesByName.Length; i++) {
-        fixedProcessName = i == 0 ? processName : processName + "#" + i;
+        var fixedProcessName = i == 0 ? processName : processName + "#" + i;
         using var performanceCounter = new PerformanceCounter("Process", "ID Process", fixedProcessName);
         // Between the name lookup and this read, processes may start or end and shift the indexes.
         if ((int)performanceCounter.NextValue() == pid) {
@@ -99,7 +98,7 @@ namespace GalvoNex.DotNetExtensions
     /// <example>StartAndClose("notepad.exe", ""). After this the notepad is still running. </example>
     public static void StartAndClose(string pathName, string arguments) {
       // Disposing releases only the handle; the started program keeps running.
-      using (_ = Process.Start(pathName, arguments)) { }
+      using (Process.Start(pathName, arguments)) { }
     }
 
 
@@ -141,8 +140,7 @@ namespace GalvoNex.DotNetExtensions
             standardError += error.Result;
           } while (!process.HasExitedNow());
           // ExitCode is valid only after HasExitedNow returns true.
-          int exitCode = process.ExitCode;
-          return exitCode;
+          return process.ExitCode;
         } finally {
           if (process != null) process.Close();
         }
