@@ -51,7 +51,7 @@ namespace GalvoNex.DotNetExtensions
             m_DummyQuery = new ObjectQuery();
          }
          // The one query object is reused; only its text changes from call to call.
-         m_ObjectQuery!.QueryString = query;
+         m_ObjectQuery.QueryString = query;
 
          if (m_ManagementObjectSearcher == null) { 
             m_ManagementObjectSearcher = new ManagementObjectSearcher(m_ManagementScope, m_ObjectQuery);
@@ -72,7 +72,7 @@ namespace GalvoNex.DotNetExtensions
          // Only the searcher is disposed; the scope and queries are dropped, and the next GetMoc
          // reconnects.
          if (m_ManagementObjectSearcher != null) {
-            m_ManagementObjectSearcher!.Dispose();
+            m_ManagementObjectSearcher.Dispose();
             m_ManagementObjectSearcher = null;
          }
          m_ObjectQuery = null;
@@ -90,9 +90,9 @@ namespace GalvoNex.DotNetExtensions
             // The filter property must hold the boolean true; a string "True" or null does not
             // match.
             if (propertyThatMustContainTrue == null || object.Equals(managementObject[propertyThatMustContainTrue], true)) {
-               var dummy = managementObject[property];
-               if (dummy != null) {
-                  result = dummy.ToString()!.Trim();
+               var value = managementObject[property];
+               if (value != null) {
+                  result = value.ToString()!.Trim();
                   break;
                }
             }
